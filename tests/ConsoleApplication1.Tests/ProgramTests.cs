@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ConsoleApplication1.Tests
@@ -28,6 +29,14 @@ namespace ConsoleApplication1.Tests
 <state name=""Fast"">
 <callbacks> <active /> <exit /> </callbacks>
 <default_fct> <stdcmd /> <cmd /> </default_fct>
+<state name=""Boost"">
+<callbacks> <entry /> </callbacks>
+<default_fct> <abort /> </default_fct>
+<state name=""Peak"">
+<callbacks> <active /> </callbacks>
+<default_fct> <resp /> </default_fct>
+</state>
+</state>
 </state>
 </state>
 <state name=""Error"" Dynamic=""True"">
@@ -74,6 +83,30 @@ namespace ConsoleApplication1.Tests
 			Assert.StartsWith("StarUML state machine xmi to Northwind state machine xml", output);
 			Assert.EndsWith("Add header..." + Environment.NewLine + "FINISH!!!" + Environment.NewLine, output);
 			Assert.Equal(string.Format(Expected, xml).Replace("\r\n", "\n"), File.ReadAllText(xml).Replace("\r\n", "\n"));
+		}
+
+		[Fact]
+		public void ConvertsACompositeStateWithManySubstatesInTime()
+		{
+			string folder = ExampleFolder();
+			string xmi = Path.Combine(folder, "Pump.xmi");
+			string substates = "<UML:CompositeState.subvertex>\n";
+			string stereotypes = "";
+			for (int n = 60; n < 90; n++)
+			{
+				substates += "<UML:CompositeState xmi.id=\"UMLCompositeState." + n + "\" name=\"Step" + n + "\" visibility=\"public\" isSpecification=\"false\" container=\"UMLCompositeState.16\" outgoing=\"UMLTransition." + n + "\" incoming=\"UMLTransition." + n + "\" isConcurrent=\"false\">\n<UML:State.entry>\n</UML:State.entry>\n</UML:CompositeState>\n";
+				stereotypes += "<UML:Stereotype xmi.id=\"UMLStereotype." + n + "\" name=\"cmd\" extendedElement=\"UMLTransition." + n + "\"/>\n";
+			}
+			/*Error, beside the composite state Running, gets the substates*/
+			string report = "name=\"report\" visibility=\"public\" isSpecification=\"false\" isAsynchronous=\"false\"/>\n</UML:State.entry>\n";
+			string text = File.ReadAllText(xmi).Replace("\r\n", "\n").Replace(report, report + substates + "</UML:CompositeState.subvertex>\n");
+			File.WriteAllText(xmi, text.Replace("</UML:Namespace.ownedElement>", stereotypes + "</UML:Namespace.ownedElement>"));
+
+			/*each substate once, the last one closed inside Error*/
+			Assert.True(Task.Run(() => Run(folder)).Wait(TimeSpan.FromSeconds(30)));
+			string xml = File.ReadAllText(Path.Combine(folder, "Pump.xml")).Replace("\r\n", "\n");
+			Assert.Equal(30, xml.Split("<state name=\"Step").Length - 1);
+			Assert.EndsWith("<state name=\"Step89\">\n<callbacks> <entry /> </callbacks>\n<default_fct> <cmd /> </default_fct>\n</state>\n</state>\n</state>\n</hsm_service>\n", xml);
 		}
 
 		[Fact]

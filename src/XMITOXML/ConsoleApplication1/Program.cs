@@ -308,12 +308,12 @@ namespace ConsoleApplication1
 
             for (; i < datei.Count; i++)
             {
-                if (datei[i].Contains("subvertex"))
+                if (datei[i].Contains("<state.subvertex"))
                 {
                     j = datei.Count - 1;
                     for (; j >= 0; j--)
                     {
-                        if (datei[j].Contains("subvertex"))
+                        if (datei[j].Contains("</state.subvertex"))
                         {
                             datei[j] = datei[j].Trim().Remove(0);
 
@@ -420,7 +420,7 @@ namespace ConsoleApplication1
 					}
 				}
 				
-				bool foobar = datei[i+1].Contains("Stereotype");
+				bool foobar = i + 1 >= datei.Count() || datei[i+1].Contains("Stereotype");
 
 				if (foobar == true)
 				{
@@ -889,7 +889,7 @@ namespace ConsoleApplication1
 					{
 						m++;
 
-						if((k + 1) != datei.Count)
+						if((k + 2) == datei.Count)
 						{
 							break;
 						}
@@ -965,8 +965,7 @@ namespace ConsoleApplication1
 					if(firstid == secondid)
 					{
 						lastgood = y;
-						y++;
-						GetSecondID(y++, datei, firstid, lastgood);
+						return GetSecondID(y + 1, datei, firstid, lastgood);
 					}
 				}
 
