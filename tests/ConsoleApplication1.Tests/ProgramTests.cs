@@ -86,7 +86,7 @@ namespace ConsoleApplication1.Tests
 		}
 
 		[Fact]
-		public void ConvertsACompositeStateWithManySubstatesInTime()
+		public async Task ConvertsACompositeStateWithManySubstatesInTime()
 		{
 			string folder = ExampleFolder();
 			string xmi = Path.Combine(folder, "Pump.xmi");
@@ -103,7 +103,8 @@ namespace ConsoleApplication1.Tests
 			File.WriteAllText(xmi, text.Replace("</UML:Namespace.ownedElement>", stereotypes + "</UML:Namespace.ownedElement>"));
 
 			/*each substate once, the last one closed inside Error*/
-			Assert.True(Task.Run(() => Run(folder)).Wait(TimeSpan.FromSeconds(30)));
+			Task run = Task.Run(() => Run(folder));
+			Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
 			string xml = File.ReadAllText(Path.Combine(folder, "Pump.xml")).Replace("\r\n", "\n");
 			Assert.Equal(30, xml.Split("<state name=\"Step").Length - 1);
 			Assert.EndsWith("<state name=\"Step89\">\n<callbacks> <entry /> </callbacks>\n<default_fct> <cmd /> </default_fct>\n</state>\n</state>\n</state>\n</hsm_service>\n", xml);
