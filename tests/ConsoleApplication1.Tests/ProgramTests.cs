@@ -105,6 +105,7 @@ namespace ConsoleApplication1.Tests
 			/*each substate once, the last one closed inside Error*/
 			Task run = Task.Run(() => Run(folder));
 			Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
+			await run;
 			string xml = File.ReadAllText(Path.Combine(folder, "Pump.xml")).Replace("\r\n", "\n");
 			Assert.Equal(30, xml.Split("<state name=\"Step").Length - 1);
 			Assert.EndsWith("<state name=\"Step89\">\n<callbacks> <entry /> </callbacks>\n<default_fct> <cmd /> </default_fct>\n</state>\n</state>\n</state>\n</hsm_service>\n", xml);
