@@ -420,9 +420,9 @@ namespace ConsoleApplication1
 					}
 				}
 				
-				bool foobar = i + 1 >= datei.Count() || datei[i+1].Contains("Stereotype");
+				bool lastState = i + 1 >= datei.Count() || datei[i+1].Contains("Stereotype");
 
-				if (foobar == true)
+				if (lastState == true)
 				{
 					i = datei.Count();
 				}
@@ -465,9 +465,9 @@ namespace ConsoleApplication1
 				if(datei[i].Contains("UMLTransition"))
 				{
 					id = datei[i];
-					int vorheriger = id.IndexOf("extended");
-					int id2 = id.LastIndexOf("/>");
-					id = id.Substring(vorheriger, id2 - 1 - vorheriger);
+					int start = id.IndexOf("extended");
+					int ende = id.LastIndexOf("/>");
+					id = id.Substring(start, ende - 1 - start);
 					tempList.Insert(0, datei[i]);
 					(datei[i]) = (datei[i]).Trim().Remove(0);
 					break;
@@ -702,7 +702,7 @@ namespace ConsoleApplication1
 	        bool activeflag = true;
 	        bool exitflag = true;
 			int ende = 0;
-            string calbback = "";
+            string callbacks = "";
 
             while (i < datei.Count)
             {
@@ -710,7 +710,7 @@ namespace ConsoleApplication1
                 {
                     if (standardflag == true && i > 0)
                     {
-                        calbback = "<callbacks>";
+                        callbacks = "<callbacks>";
                         standardflag = false;
                         ende = i;
                     }
@@ -719,7 +719,7 @@ namespace ConsoleApplication1
                     {
                         if (entryflag == true)
                         {
-                            calbback += " <entry />";
+                            callbacks += " <entry />";
                             entryflag = false;
                         }
                     }
@@ -728,7 +728,7 @@ namespace ConsoleApplication1
                     {
                         if (activeflag == true)
                         {
-                            calbback += " <active />";
+                            callbacks += " <active />";
                             activeflag = false;
                         }
                     }
@@ -737,7 +737,7 @@ namespace ConsoleApplication1
                     {
                         if (exitflag == true)
                         {
-                            calbback += " <exit />";
+                            callbacks += " <exit />";
                             exitflag = false;
                         }
                     }
@@ -746,8 +746,8 @@ namespace ConsoleApplication1
 
                     if (datei[i + 1].Contains("state"))
                     {
-                        calbback = calbback + " </callbacks>";
-                        datei[ende] = calbback;
+                        callbacks = callbacks + " </callbacks>";
+                        datei[ende] = callbacks;
                         standardflag = true;
                         entryflag = true;
                         activeflag = true;
@@ -769,7 +769,7 @@ namespace ConsoleApplication1
         public static List<string> Linkstatetype(List<string> datei)
         {
 	        int i = 0;
-	        string billy = "";
+	        string stereotype = "";
 	        int start;
 	        int ende;
 	        string link = "";
@@ -780,7 +780,7 @@ namespace ConsoleApplication1
 				{
 					start = datei[i].LastIndexOf("name");
 					ende = datei[i].IndexOf("extendedElement");
-					billy = datei[i].Substring(start, ende - start);					
+					stereotype = datei[i].Substring(start, ende - start);					
 					(datei[i]) = (datei[i]).Trim().Remove(0);
 					i--;
 					break;
@@ -793,7 +793,7 @@ namespace ConsoleApplication1
 			}
 			for(; i >= 0; i--)
 			{
-				link = billy;
+				link = stereotype;
 
 	        	if(i == datei.Count)
 					break;
@@ -1052,9 +1052,9 @@ namespace ConsoleApplication1
 			
 			bool existingXml = false;
 			
-			foreach (KeyValuePair<string, string> dit in dictionary)
+			foreach (KeyValuePair<string, string> entry in dictionary)
 			{
-				if (dit.Key.Contains("xml"))
+				if (entry.Key.Contains("xml"))
 				{
 					existingXml = true;
 				}
