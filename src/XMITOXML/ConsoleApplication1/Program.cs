@@ -126,15 +126,12 @@ namespace ConsoleApplication1
 			
 			/*<hsm_service> element with attributes name and path*/
 			list.Insert(1, "<hsm_service name=\"" + hsm_service_name + "\" " + "path=\"" + xmlFile + "\">");
-			int orderNo = list.Count;
-			list.Insert(orderNo, "</hsm_service>");
+			list.Add("</hsm_service>");
             /*write header file*/
             WriteData(xmlFile, list);
 
             list = CheckOld(list, oldlist);
             WriteData(xmlFile, list);
-
-                WriteData(xmlFile,list);
 
 			/*finish*/
 			Console.WriteLine("FINISH!!!");
@@ -390,13 +387,11 @@ namespace ConsoleApplication1
 					datei_string = datei[i].Substring(datei[i].IndexOf("UMLCompositeState"), datei[i].LastIndexOf(" name=") -1 - datei[i].IndexOf("UMLCompositeState"));
 
 					bool compostatecontained = state_tag_string.Contains(datei_string) ; 
-					List<string> zeitListe = new List<string>();
 
-					zeitListe.Insert(0, state_tag_string);
-					int result = zeitListe[0].IndexOf(datei_string);
+					int result = state_tag_string.IndexOf(datei_string);
 					if (result >= 0)
 					{
-						string teststring  = zeitListe[0].Substring(result, datei_string.Length	+ 1  ) ;  
+						string teststring  = state_tag_string.Substring(result, datei_string.Length	+ 1  ) ;  
 												
 						teststring = teststring.Trim();
 						teststring = teststring.Replace("\"", "");
@@ -772,7 +767,6 @@ namespace ConsoleApplication1
 	        string stereotype = "";
 	        int start;
 	        int ende;
-	        string link = "";
 
 			for(; i < datei.Count; i++)
 			{
@@ -793,13 +787,11 @@ namespace ConsoleApplication1
 			}
 			for(; i >= 0; i--)
 			{
-				link = stereotype;
-
 	        	if(i == datei.Count)
 					break;
 				if(datei[i].Contains("<state"))
 				{
-					datei[i] = datei[i] + link;
+					datei[i] = datei[i] + stereotype;
 					break;
 				}				
 			}
@@ -852,8 +844,7 @@ namespace ConsoleApplication1
 			int i = 0;
 			int k = 0;
 			int l = 0;
-			List<string> daten = new List<string>();
-			daten.Insert(0, "</state>");
+			string endtag = "</state>";
 			string id ="";
 			string id1 ="";
 			int start1 = 0;
@@ -865,7 +856,7 @@ namespace ConsoleApplication1
 			{	
 				if(datei[i].Contains("UMLCompositeState"))
 				{
-					datei.Insert(datei.Count(), daten[0]);
+					datei.Insert(datei.Count(), endtag);
 					(datei[i + 3]) = (datei[i + 3]).Trim().Remove(0);
                     i = datei.Count;
 				}
@@ -919,11 +910,11 @@ namespace ConsoleApplication1
 
 								l = GetSecondID(l, datei, id, lastgood );
 
-								datei.Insert(l + 4, daten[0]);
+								datei.Insert(l + 4, endtag);
 
 								for(;count > 0; count--)
 								{	
-									datei.Insert(l + 4, daten[0]);
+									datei.Insert(l + 4, endtag);
 								}
 
 								break;
@@ -933,11 +924,11 @@ namespace ConsoleApplication1
 
 						if(l == (datei.Count - 1))
 						{
-							datei.Insert(i + 3, daten[0]);
+							datei.Insert(i + 3, endtag);
 
 							for(;count > 0; count--)
 							{	
-								datei.Insert(i + 4, daten[0]);
+								datei.Insert(i + 4, endtag);
 							}
 							l = datei.Count - 1;
 						}
