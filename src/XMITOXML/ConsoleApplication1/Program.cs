@@ -533,7 +533,6 @@ namespace ConsoleApplication1
 			bool abortflag = true;
 			bool timerflag = true;
 			bool allflag = true;
-            List<string> buffer = new List<string>();
 
             while (i < datei.Count)
             {
@@ -544,9 +543,7 @@ namespace ConsoleApplication1
                         if (cmdflag == true)
                         {
                             cmdflag = false;
-                            buffer.Insert(0, "<cmd />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<cmd />");
                         }
                     }
 
@@ -555,9 +552,7 @@ namespace ConsoleApplication1
                         if (stdflag == true)
                         {
                             stdflag = false;
-                            buffer.Insert(0, "<stdcmd />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<stdcmd />");
                         }
                     }
 
@@ -566,9 +561,7 @@ namespace ConsoleApplication1
                         if (respflag == true)
                         {
                             respflag = false;
-                            buffer.Insert(0, "<resp />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<resp />");
                         }
                     }
 
@@ -577,9 +570,7 @@ namespace ConsoleApplication1
                         if (resetflag == true)
                         {
                             resetflag = false;
-                            buffer.Insert(0, "<reset />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<reset />");
                         }
                     }
 
@@ -588,9 +579,7 @@ namespace ConsoleApplication1
                         if (eventflag == true)
                         {
                             eventflag = false;
-                            buffer.Insert(0, "<event />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<event />");
                         }
                     }
 
@@ -599,9 +588,7 @@ namespace ConsoleApplication1
                         if (abortflag == true)
                         {
                             abortflag = false;
-                            buffer.Insert(0, "<abort />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<abort />");
                         }
                     }
 
@@ -610,9 +597,7 @@ namespace ConsoleApplication1
                         if (timerflag == true)
                         {
                             timerflag = false;
-                            buffer.Insert(0, "<timer />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<timer />");
                         }
                     }
 
@@ -621,9 +606,7 @@ namespace ConsoleApplication1
                         if (allflag == true)
                         {
                             allflag = false;
-                            buffer.Insert(0, "<all />");
-                            datei.InsertRange(i + 1, buffer);
-                            buffer.Clear();
+                            datei.Insert(i + 1, "<all />");
                         }
                     }
 
