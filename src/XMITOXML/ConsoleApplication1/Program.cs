@@ -240,7 +240,7 @@ namespace ConsoleApplication1
                 {
                     foreach (string line in meineDatei)
                     {						
-						if (IsNullOrWhiteSpace(line) == false)
+						if (string.IsNullOrWhiteSpace(line) == false)
 						  streamWriter.WriteLine(line);						
                     }
                 }
@@ -508,19 +508,6 @@ namespace ConsoleApplication1
 			}
             return datei;
 		}
-        /*determine if string is null or has whitespaces*/
-        public static bool IsNullOrWhiteSpace(string value)
-        {
-            if (value == null) return true;
-
-            for (int i = 0; i < value.Length; i++)
-            {
-                if (!char.IsWhiteSpace(value[i])) return false;
-            }
-
-            return true;
-        }
-        
 		/* set function standard to the file*/
 		public static List<string> Createdefault_fct(List<string> datei)
 		{
