@@ -232,13 +232,13 @@ namespace ConsoleApplication1
         }
 
 		/*write all non-empty lines to the file*/
-        private static void WriteData(string fileName, List<string> meineDatei)
+        private static void WriteData(string fileName, List<string> datei)
         {
             using (FileStream fileStream = new FileStream(fileName, FileMode.Create))
             {
                 using (StreamWriter streamWriter = new StreamWriter(fileStream))
                 {
-                    foreach (string line in meineDatei)
+                    foreach (string line in datei)
                     {						
 						if (string.IsNullOrWhiteSpace(line) == false)
 						  streamWriter.WriteLine(line);						
